@@ -1,3 +1,4 @@
+using Hostpanel.Sdk.Plugins.Payment;
 using Renrelia.Hostpanel.Plugins.MercadoPago.Domain;
 
 namespace Renrelia.Hostpanel.Plugins.MercadoPago.Application.Interfaces;

@@ -21,4 +21,7 @@ internal enum MercadoPagoRefundStatus
 
     /// <summary>Cancelled before it could finish.</summary>
     Cancelled,
+
+    /// <summary>Repaid.</summary>
+    Refunded,
 }

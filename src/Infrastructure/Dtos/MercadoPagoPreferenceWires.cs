@@ -25,16 +25,6 @@ internal sealed record MercadoPagoNewPreferenceWire(
     [property: JsonPropertyName("payer"), JsonIgnore(Condition = JsonIgnoreCondition.WhenWritingNull)] MercadoPagoPayerWire? Payer,
     [property: JsonPropertyName("notification_url"), JsonIgnore(Condition = JsonIgnoreCondition.WhenWritingNull)] string? NotificationUrl);
 
-/// <summary>Mercado Pago <c>back_urls</c> envelope on the preference request.</summary>
-internal sealed record MercadoPagoBackUrlsWire(
-    [property: JsonPropertyName("success")] string Success,
-    [property: JsonPropertyName("failure")] string Failure,
-    [property: JsonPropertyName("pending")] string Pending);
-
-/// <summary>Optional <c>payment_methods</c> overlay.</summary>
-internal sealed record MercadoPagoPaymentMethodsWire(
-    [property: JsonPropertyName("excluded_payment_types"), JsonIgnore(Condition = JsonIgnoreCondition.WhenWritingNull)] IReadOnlyList<MercadoPagoPaymentMethodIdWire>? ExcludedPaymentTypes);
-
 /// <summary><c>{ "id": "..." }</c> envelope used by several Mercado Pago wire collections.</summary>
 internal sealed record MercadoPagoPaymentMethodIdWire(
     [property: JsonPropertyName("id")] string Id);
