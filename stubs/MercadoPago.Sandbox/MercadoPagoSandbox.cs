@@ -100,22 +100,30 @@ public sealed class MercadoPagoSandbox : HttpMessageHandler
     {
         var query = HttpUtility.ParseQueryString(request.RequestUri!.Query);
         var limit = int.Parse(query["limit"] ?? "30", CultureInfo.InvariantCulture);
+        var reference = query["external_reference"];
         var pages = _pages.Where(page => page.Owner == account).ToList();
         var payments = _payments.Where(payment => payment.Page.Owner == account).ToList();
+        var pagesOf = pages.Where(page => (string?)page.Body["external_reference"] == reference).ToList();
+        // Newest first, as the client asks with sort=date_created&criteria=desc.
+        var paymentsOf = payments.Where(payment => payment.ExternalReference == reference).Reverse().ToList();
         return (request.Method.Method, path) switch
         {
             ("GET", ["users", "me"]) => Reply(HttpStatusCode.OK,
                 new JsonObject { ["tags"] = account.IsTestUser ? new JsonArray("test_user") : new JsonArray() }),
             ("POST", ["checkout", "preferences"]) => CreatePreference(account, body!),
-            ("GET", ["checkout", "preferences", "search"]) => Search(
-                "total", pages.Where(p => (string?)p.Body["external_reference"] == query["external_reference"]).Select(p => p.Body),
-                "elements", limit),
+            ("GET", ["checkout", "preferences", "search"]) => Reply(HttpStatusCode.OK, new JsonObject
+            {
+                ["total"] = pagesOf.Count,
+                ["elements"] = First(pagesOf.Select(page => page.Body), limit),
+            }),
             ("PUT", ["checkout", "preferences", var id]) => pages.FirstOrDefault(p => p.Id == id) is { } page
                 ? EndPreference(page, body!)
                 : NotFound(),
-            ("GET", ["v1", "payments", "search"]) => Search(
-                "paging", payments.Where(p => p.ExternalReference == query["external_reference"]).Reverse().Select(p => p.ToJson()),
-                "results", limit),
+            ("GET", ["v1", "payments", "search"]) => Reply(HttpStatusCode.OK, new JsonObject
+            {
+                ["paging"] = new JsonObject { ["total"] = paymentsOf.Count, ["limit"] = limit, ["offset"] = 0 },
+                ["results"] = First(paymentsOf.Select(payment => payment.ToJson()), limit),
+            }),
             ("GET", ["v1", "payments", var id]) => Find(payments, id) is { } payment
                 ? Reply(HttpStatusCode.OK, payment.ToJson())
                 : NotFound(),
@@ -145,17 +153,9 @@ public sealed class MercadoPagoSandbox : HttpMessageHandler
         return Reply(HttpStatusCode.OK, page.Body.DeepClone());
     }
 
-    /// <summary>Every match counts towards the total; at most <paramref name="limit"/> are listed.</summary>
-    private static HttpResponseMessage Search(string totalName, IEnumerable<JsonNode> matches, string listName, int limit)
-    {
-        var all = matches.ToList();
-        JsonNode total = totalName == "paging" ? new JsonObject { ["total"] = all.Count, ["limit"] = limit, ["offset"] = 0 } : all.Count;
-        return Reply(HttpStatusCode.OK, new JsonObject
-        {
-            [totalName] = total,
-            [listName] = new JsonArray(all.Take(limit).Select(match => match.DeepClone()).ToArray()),
-        });
-    }
+    /// <summary>A search lists at most <paramref name="limit"/> of its matches; its total counts them all.</summary>
+    private static JsonArray First(IEnumerable<JsonNode> matches, int limit) =>
+        new(matches.Take(limit).Select(match => match.DeepClone()).ToArray());
 
     private HttpResponseMessage CreateRefund(Payment payment, JsonObject? body, string? key)
     {
