@@ -262,9 +262,10 @@ public sealed class MercadoPagoPaymentGateway :
 
         var refund = await client.CreateRefundAsync(
             settlement.PaymentId, settlement.Currency, instruction.AmountMinor, requestId, ct);
-        // A refund without an id, or one not accepted, throws. ResultOf therefore only ever sees
-        // accepted refunds with an id.
-        if (string.IsNullOrEmpty(refund.Id) || !refund.IsAccepted())
+        // A refund without an id, or one neither accepted nor in process, throws. ResultOf therefore
+        // only ever sees accepted or in-process refunds with an id.
+        if (string.IsNullOrEmpty(refund.Id)
+            || !(refund.IsAccepted() || refund.State == MercadoPagoRefundStatus.InProcess))
         {
             _logger.LogWarning(
                 "Mercado Pago refund of payment {PaymentId} ended with status {Status}",

@@ -88,6 +88,20 @@ public sealed class JobTests
     }
 
     [Fact]
+    public async Task Refund_still_in_process_is_answered_pending_under_its_reference()
+    {
+        var inProcess = new RefundsInProcess();
+        var panel = new Panel(inProcess);
+        inProcess.InnerHandler = panel.Sandbox;
+        await panel.PaidAsync("INV-1");
+
+        var started = await panel.Gateway.StartRefundAsync(new RefundInstruction("INV-1", "R-1", 50000, 0), default);
+
+        Assert.Equal(PaymentRefundState.Pending, started.State);
+        Assert.NotEmpty(started.GatewayReference);
+    }
+
+    [Fact]
     public async Task Read_a_refunds_state_by_its_reference()
     {
         var panel = new Panel();
