@@ -7,6 +7,8 @@ using Renrelia.Hostpanel.Plugins.MercadoPago.Domain;
 using Renrelia.Hostpanel.Plugins.MercadoPago.Domain.Enums;
 using Renrelia.Hostpanel.Plugins.MercadoPago.Infrastructure.Dtos;
 using Renrelia.Hostpanel.Plugins.MercadoPago.Infrastructure.Exceptions;
+using Hostpanel.Sdk.Plugins.Enums;
+using Hostpanel.Sdk.Plugins.Http;
 using Hostpanel.Sdk.Plugins.Payment;
 using Microsoft.Extensions.Logging;
 
@@ -33,14 +35,14 @@ internal sealed class MercadoPagoApiClient : IMercadoPagoApi
 
     private readonly HttpClient _http;
     private readonly string _accessToken;
-    private readonly Microsoft.Extensions.Logging.ILogger _logger;
-    private readonly global::Hostpanel.Sdk.Plugins.Http.PluginHttp _pluginHttp;
+    private readonly ILogger _logger;
+    private readonly PluginHttp _pluginHttp;
 
     public MercadoPagoApiClient(
         HttpClient http,
         string accessToken,
-        Microsoft.Extensions.Logging.ILogger logger,
-        global::Hostpanel.Sdk.Plugins.Http.PluginHttp pluginHttp)
+        ILogger logger,
+        PluginHttp pluginHttp)
     {
         // A blank token is refused here rather than sent as an empty Bearer credential on every
         // call.
@@ -177,7 +179,7 @@ internal sealed class MercadoPagoApiClient : IMercadoPagoApi
             // The host check runs before the body is read, so an answer from another address is
             // never parsed. Faults from the send, this check and the read all land in the catch
             // below.
-            global::Hostpanel.Sdk.Plugins.Http.PluginHttp.EnsureFinalHost(response, ApiOrigin);
+            PluginHttp.EnsureFinalHost(response, ApiOrigin);
             var text = await ReadTextAsync(response, ct);
             // A null text means the body passed MaxResponseBytes. On success that is a failure; on
             // an error status it only leaves the error code unread.
@@ -185,24 +187,24 @@ internal sealed class MercadoPagoApiClient : IMercadoPagoApi
                 ? (text ?? throw TooLong(operation))
                 : throw Failure(operation, response.StatusCode, RequestIdOf(response), text ?? string.Empty);
         }
-        catch (global::Hostpanel.Sdk.Plugins.Http.PluginHttpException fault)
+        catch (PluginHttpException fault)
         {
             throw Fault(operation, fault.Fault);
         }
     }
 
-    private MercadoPagoApiException Fault(string operation, global::Hostpanel.Sdk.Plugins.Enums.PluginHttpFault fault)
+    private MercadoPagoApiException Fault(string operation, PluginHttpFault fault)
     {
         switch (fault)
         {
-            case global::Hostpanel.Sdk.Plugins.Enums.PluginHttpFault.ForeignHost:
+            case PluginHttpFault.ForeignHost:
                 _logger.LogWarning("Mercado Pago {Operation} was answered from an address that is not the API host", operation);
                 return new MercadoPagoApiException(operation, MercadoPagoFailureKind.UnexpectedAnswer);
             // Transport and timeout share one failure kind; only the log line tells them apart.
-            case global::Hostpanel.Sdk.Plugins.Enums.PluginHttpFault.Transport:
+            case PluginHttpFault.Transport:
                 _logger.LogWarning("Mercado Pago {Operation} could not reach Mercado Pago", operation);
                 return new MercadoPagoApiException(operation, MercadoPagoFailureKind.Transport);
-            case global::Hostpanel.Sdk.Plugins.Enums.PluginHttpFault.Timeout:
+            case PluginHttpFault.Timeout:
                 _logger.LogWarning("Mercado Pago {Operation} timed out", operation);
                 return new MercadoPagoApiException(operation, MercadoPagoFailureKind.Transport);
             // ResponseTooLarge is handled inside ReadTextAsync. Any other unlisted fault surfaces
@@ -219,7 +221,7 @@ internal sealed class MercadoPagoApiClient : IMercadoPagoApi
             var bytes = await _pluginHttp.ReadBoundedAsync(response, MaxResponseBytes, RequestTimeout, ct);
             return Encoding.UTF8.GetString(bytes);
         }
-        catch (global::Hostpanel.Sdk.Plugins.Http.PluginHttpException loss) when (loss.Fault == global::Hostpanel.Sdk.Plugins.Enums.PluginHttpFault.ResponseTooLarge)
+        catch (PluginHttpException loss) when (loss.Fault == PluginHttpFault.ResponseTooLarge)
         {
             return null;
         }

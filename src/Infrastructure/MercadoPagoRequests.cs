@@ -5,6 +5,7 @@ using System.Linq;
 using System.Text.Json;
 using Renrelia.Hostpanel.Plugins.MercadoPago.Infrastructure.Dtos;
 using Renrelia.Hostpanel.Plugins.MercadoPago.Domain;
+using Renrelia.Hostpanel.Plugins.MercadoPago.Domain.Enums;
 using Hostpanel.Sdk.Plugins.Payment;
 
 namespace Renrelia.Hostpanel.Plugins.MercadoPago.Infrastructure;
@@ -102,9 +103,9 @@ internal static class MercadoPagoRequests
     /// <paramref name="type"/> is not a <c>CPF</c>.
     /// </exception>
     private static string IdentificationTypeName(
-        Domain.Enums.MercadoPagoIdentificationType type) => type switch
+        MercadoPagoIdentificationType type) => type switch
         {
-            Domain.Enums.MercadoPagoIdentificationType.Cpf => "CPF",
+            MercadoPagoIdentificationType.Cpf => "CPF",
             _ => throw new ArgumentOutOfRangeException(nameof(type), type, "Not a payer identification type.")
         };
 
