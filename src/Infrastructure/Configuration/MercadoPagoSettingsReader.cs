@@ -31,20 +31,20 @@ internal sealed class MercadoPagoSettingsReader
     /// <summary>The setting that holds the access token for the given mode.</summary>
     public static string AccessTokenKey(MercadoPagoMode mode) => mode switch
     {
-        MercadoPagoMode.Test => "test_access_token",
-        MercadoPagoMode.Live => "live_access_token",
+        MercadoPagoMode.Test => MercadoPagoConfigKeys.TestAccessToken,
+        MercadoPagoMode.Live => MercadoPagoConfigKeys.LiveAccessToken,
         _ => throw new ArgumentOutOfRangeException(nameof(mode), mode, "Not a Mercado Pago mode.")
     };
 
     /// <summary>The mode the plugin runs in; required.</summary>
     public MercadoPagoMode Mode() =>
-        MercadoPagoModes.Parse(_read("mode")?.Trim())
+        MercadoPagoModes.Parse(_read(MercadoPagoConfigKeys.Mode)?.Trim())
         ?? throw new InvalidOperationException("Mercado Pago: the 'mode' setting must be 'test' or 'live'.");
 
     /// <summary>The one currency the plugin charges in, <c>ARS</c> when none was saved.</summary>
     public MercadoPagoCurrency Currency()
     {
-        var saved = _read("currency");
+        var saved = _read(MercadoPagoConfigKeys.Currency);
         // Whitespace-only text counts as unsaved, so it falls back to ARS. Any other unknown code
         // throws rather than charging in a guessed currency.
         var code = string.IsNullOrWhiteSpace(saved) ? DefaultCurrency : saved.Trim();
@@ -87,7 +87,7 @@ internal sealed class MercadoPagoSettingsReader
     /// <summary>How long past a payment's deadline a notification still counts.</summary>
     public TimeSpan ExpiryGrace() =>
         TimeSpan.FromMinutes(
-            WholeNumber("expiry_grace_minutes", 0, MercadoPagoCheckoutSettings.MaxExpiryGraceMinutes)
+            WholeNumber(MercadoPagoConfigKeys.ExpiryGraceMinutes, 0, MercadoPagoCheckoutSettings.MaxExpiryGraceMinutes)
             ?? MercadoPagoCheckoutSettings.DefaultExpiryGraceMinutes);
 
     /// <summary>How the plugin fills in the checkout preference.</summary>
@@ -96,18 +96,18 @@ internal sealed class MercadoPagoSettingsReader
         // The 168-hour default applies only when nothing was saved. A saved value outside 1 to 720
         // throws rather than being clamped.
         var lifetimeHours = WholeNumber(
-                "checkout_lifetime_hours",
+                MercadoPagoConfigKeys.CheckoutLifetimeHours,
                 MercadoPagoCheckoutSettings.MinLifetimeHours,
                 MercadoPagoCheckoutSettings.MaxLifetimeHours)
             ?? MercadoPagoCheckoutSettings.DefaultLifetimeHours;
         // Installment settings stay null when unsaved, which means Mercado Pago's own limit and
         // the buyer's own choice.
         var maxInstallments = WholeNumber(
-            "max_installments",
+            MercadoPagoConfigKeys.MaxInstallments,
             MercadoPagoCheckoutSettings.MinInstallments,
             MercadoPagoCheckoutSettings.MaxInstallmentsLimit);
         var defaultInstallments = WholeNumber(
-            "default_installments",
+            MercadoPagoConfigKeys.DefaultInstallments,
             MercadoPagoCheckoutSettings.MinInstallments,
             MercadoPagoCheckoutSettings.MaxInstallmentsLimit);
 
@@ -122,19 +122,19 @@ internal sealed class MercadoPagoSettingsReader
         return new MercadoPagoCheckoutSettings(
             TimeSpan.FromHours(lifetimeHours),
             ExpiryGrace(),
-            IdList("excluded_payment_types"),
-            IdList("excluded_payment_methods"),
+            IdList(MercadoPagoConfigKeys.ExcludedPaymentTypes),
+            IdList(MercadoPagoConfigKeys.ExcludedPaymentMethods),
             maxInstallments,
             defaultInstallments,
             StatementDescriptor(),
-            Switch("binary_mode"),
-            Switch("expire_at_due_date"));
+            Switch(MercadoPagoConfigKeys.BinaryMode),
+            Switch(MercadoPagoConfigKeys.ExpireAtDueDate));
     }
 
     /// <summary>The secret notifications are signed with, or null when none was saved.</summary>
     public string? WebhookSecret()
     {
-        var secret = _read("webhook_secret")?.Trim();
+        var secret = _read(MercadoPagoConfigKeys.WebhookSecret)?.Trim();
         return string.IsNullOrEmpty(secret) ? null : secret;
     }
 
@@ -171,14 +171,14 @@ internal sealed class MercadoPagoSettingsReader
     {
         if (!MercadoPagoPaymentMethodIds.TryParse(_read(key), out var ids))
             throw new InvalidOperationException(
-                $"Mercado Pago: the '{key}' setting must be a comma separated list of lower case ids, at most {30}, each without repeats.");
+                $"Mercado Pago: the '{key}' setting must be a comma separated list of lower case ids, at most {MercadoPagoPaymentMethodIds.MaxIds}, each without repeats.");
 
         return ids;
     }
 
     private string? StatementDescriptor()
     {
-        var text = _read("statement_descriptor")?.Trim();
+        var text = _read(MercadoPagoConfigKeys.StatementDescriptor)?.Trim();
         if (string.IsNullOrEmpty(text))
             return null;
 
