@@ -35,12 +35,12 @@ internal sealed class MercadoPagoWebhookHandler
     {
         // data.id is read before the signature check because IsValid verifies it as part of the
         // signature.
-        var requestId = FirstOf(call.Query, MercadoPagoWebhook.DataIdQuery);
+        var dataId = FirstOf(call.Query, MercadoPagoWebhook.DataIdQuery);
 
         var signature = FirstOf(call.Headers, MercadoPagoWebhook.SignatureHeader);
         // The signature is checked first, so a notification that would be ignored below is still
         // refused with 403 when it fails.
-        if (!MercadoPagoWebhookSignature.IsValid(_secret, signature, FirstOf(call.Headers, MercadoPagoWebhook.RequestIdHeader), requestId))
+        if (!MercadoPagoWebhookSignature.IsValid(_secret, signature, FirstOf(call.Headers, MercadoPagoWebhook.RequestIdHeader), dataId))
         {
             _logger.LogWarning("A Mercado Pago notification was refused: its signature does not check out");
             return Reply(ForbiddenStatus);
@@ -48,14 +48,14 @@ internal sealed class MercadoPagoWebhookHandler
 
         // Missing ids and types other than payment still get 200, so the sender treats them as
         // delivered.
-        if (string.IsNullOrWhiteSpace(requestId) || FirstOf(call.Query, MercadoPagoWebhook.TypeQuery) != MercadoPagoWebhook.PaymentType)
+        if (string.IsNullOrWhiteSpace(dataId) || FirstOf(call.Query, MercadoPagoWebhook.TypeQuery) != MercadoPagoWebhook.PaymentType)
         {
             return Reply(OkStatus);
         }
 
         // The session is learnt from the payment as read back from Mercado Pago, not from anything
         // in the notification body.
-        var payment = await _clientFactory().GetPaymentAsync(requestId, ct);
+        var payment = await _clientFactory().GetPaymentAsync(dataId, ct);
 
         // `external_reference` is the session id.
         if (!string.IsNullOrWhiteSpace(payment.ExternalReference) &&
