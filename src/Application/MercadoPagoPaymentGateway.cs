@@ -94,7 +94,7 @@ public sealed class MercadoPagoPaymentGateway :
         // handed to the client.
         if (string.IsNullOrEmpty(preference.Id) || !MercadoPagoHosts.IsCheckoutUrl(preference.CheckoutUrl))
         {
-            throw new MercadoPagoApiException("create preference", MercadoPagoFailureKind.UnexpectedAnswer);
+            throw new MercadoPagoApiException(MercadoPagoOperations.CreatePreference, MercadoPagoFailureKind.UnexpectedAnswer);
         }
 
         return new PaymentSession(instruction.OrderNumber, preference.CheckoutUrl);
@@ -188,7 +188,7 @@ public sealed class MercadoPagoPaymentGateway :
             // Pages earlier in this loop have already been ended when this throws.
             if (string.IsNullOrEmpty(preference.Id))
             {
-                throw new MercadoPagoApiException("search preferences", MercadoPagoFailureKind.UnexpectedAnswer);
+                throw new MercadoPagoApiException(MercadoPagoOperations.SearchPreferences, MercadoPagoFailureKind.UnexpectedAnswer);
             }
 
             await client.EndPreferenceAsync(preference.Id, now, ct);
@@ -270,7 +270,7 @@ public sealed class MercadoPagoPaymentGateway :
             _logger.LogWarning(
                 "Mercado Pago refund of payment {PaymentId} ended with status {Status}",
                 settlement.PaymentId, refund.State);
-            throw new MercadoPagoApiException("create refund", MercadoPagoFailureKind.RefundNotDone);
+            throw new MercadoPagoApiException(MercadoPagoOperations.CreateRefund, MercadoPagoFailureKind.RefundNotDone);
         }
 
         return ResultOf(refund);
@@ -307,7 +307,7 @@ public sealed class MercadoPagoPaymentGateway :
         // Case-sensitive match on the reference. A reference missing from the payment's list is an
         // error, not a failure result.
         var refund = refunds.FirstOrDefault(r => string.Equals(r.Id, gatewayReference, StringComparison.Ordinal))
-            ?? throw new MercadoPagoApiException("list refunds", MercadoPagoFailureKind.RefundUnidentified);
+            ?? throw new MercadoPagoApiException(MercadoPagoOperations.ListRefunds, MercadoPagoFailureKind.RefundUnidentified);
 
         // Any state outside these four throws rather than being mapped to a guessed outcome.
         return refund.State switch
@@ -316,7 +316,7 @@ public sealed class MercadoPagoPaymentGateway :
             MercadoPagoRefundStatus.InProcess => PaymentRefundResult.Pending(gatewayReference),
             MercadoPagoRefundStatus.Rejected or MercadoPagoRefundStatus.Cancelled =>
                 PaymentRefundResult.Failed(gatewayReference),
-            _ => throw new MercadoPagoApiException("list refunds", MercadoPagoFailureKind.UnexpectedAnswer),
+            _ => throw new MercadoPagoApiException(MercadoPagoOperations.ListRefunds, MercadoPagoFailureKind.UnexpectedAnswer),
         };
     }
 
@@ -408,7 +408,7 @@ public sealed class MercadoPagoPaymentGateway :
                 + "{Matching} accepted refunds of {AmountMinor} are listed, so its id cannot "
                 + "be answered",
                 hostRefundId, settlement.PaymentId, matching.Count, amountMinor);
-            throw new MercadoPagoApiException("list refunds", MercadoPagoFailureKind.RefundUnidentified);
+            throw new MercadoPagoApiException(MercadoPagoOperations.ListRefunds, MercadoPagoFailureKind.RefundUnidentified);
         }
 
         return matching[0];

@@ -55,8 +55,8 @@ internal sealed class MercadoPagoApiClient : IMercadoPagoApi
 
     public async Task<MercadoPagoAccount> ReadAccountAsync(CancellationToken ct)
     {
-        var body = await SendAsync(HttpMethod.Get, MercadoPagoEndpoints.Account, "read account", null, null, ct);
-        return MercadoPagoMapper.ToDomain(Read<MercadoPagoAccountWire>(body, "read account"));
+        var body = await SendAsync(HttpMethod.Get, MercadoPagoEndpoints.Account, MercadoPagoOperations.ReadAccount, null, null, ct);
+        return MercadoPagoMapper.ToDomain(Read<MercadoPagoAccountWire>(body, MercadoPagoOperations.ReadAccount));
     }
 
     public async Task<MercadoPagoPreference> CreatePreferenceAsync(
@@ -68,50 +68,50 @@ internal sealed class MercadoPagoApiClient : IMercadoPagoApi
         CancellationToken ct)
     {
         var payload = MercadoPagoRequests.CreatePreference(instruction, currency, createdAt, checkout, notificationUrl);
-        var body = await SendAsync(HttpMethod.Post, MercadoPagoEndpoints.Preferences, "create preference", payload, null, ct);
-        return MercadoPagoMapper.ToDomain(Read<MercadoPagoPreferenceWire>(body, "create preference"));
+        var body = await SendAsync(HttpMethod.Post, MercadoPagoEndpoints.Preferences, MercadoPagoOperations.CreatePreference, payload, null, ct);
+        return MercadoPagoMapper.ToDomain(Read<MercadoPagoPreferenceWire>(body, MercadoPagoOperations.CreatePreference));
     }
 
     public async Task EndPreferenceAsync(string preferenceId, DateTimeOffset endsAt, CancellationToken ct)
     {
         var payload = MercadoPagoRequests.EndPreference(endsAt);
-        var body = await SendAsync(HttpMethod.Put, MercadoPagoEndpoints.PreferenceOf(preferenceId), "end preference", payload, null, ct);
+        var body = await SendAsync(HttpMethod.Put, MercadoPagoEndpoints.PreferenceOf(preferenceId), MercadoPagoOperations.EndPreference, payload, null, ct);
         // The parsed preference is discarded; reading it only makes a malformed answer fail this
         // call.
-        Read<MercadoPagoPreferenceWire>(body, "end preference");
+        Read<MercadoPagoPreferenceWire>(body, MercadoPagoOperations.EndPreference);
     }
 
     public async Task<IReadOnlyList<MercadoPagoPreference>> FindPreferencesAsync(string externalReference, CancellationToken ct)
     {
-        var body = await SendAsync(HttpMethod.Get, MercadoPagoEndpoints.PreferencesOf(externalReference), "search preferences", null, null, ct);
-        var page = Read<MercadoPagoPreferenceSearchWire>(body, "search preferences");
-        var entries = RequireEntries(page.Elements, "search preferences");
-        EnsureComplete(page.Total, entries.Count, "search preferences");
+        var body = await SendAsync(HttpMethod.Get, MercadoPagoEndpoints.PreferencesOf(externalReference), MercadoPagoOperations.SearchPreferences, null, null, ct);
+        var page = Read<MercadoPagoPreferenceSearchWire>(body, MercadoPagoOperations.SearchPreferences);
+        var entries = RequireEntries(page.Elements, MercadoPagoOperations.SearchPreferences);
+        EnsureComplete(page.Total, entries.Count, MercadoPagoOperations.SearchPreferences);
         return entries.Select(MercadoPagoMapper.ToDomain).ToList();
     }
 
     public async Task<IReadOnlyList<MercadoPagoPayment>> FindPaymentsAsync(string externalReference, CancellationToken ct)
     {
-        var body = await SendAsync(HttpMethod.Get, MercadoPagoEndpoints.PaymentsOf(externalReference), "search payments", null, null, ct);
-        var page = Read<MercadoPagoSearchWire>(body, "search payments");
-        var entries = RequireEntries(page.Results, "search payments");
+        var body = await SendAsync(HttpMethod.Get, MercadoPagoEndpoints.PaymentsOf(externalReference), MercadoPagoOperations.SearchPayments, null, null, ct);
+        var page = Read<MercadoPagoSearchWire>(body, MercadoPagoOperations.SearchPayments);
+        var entries = RequireEntries(page.Results, MercadoPagoOperations.SearchPayments);
         // A missing paging block leaves the total null, which EnsureComplete rejects.
-        EnsureComplete(page.Paging?.Total, entries.Count, "search payments");
+        EnsureComplete(page.Paging?.Total, entries.Count, MercadoPagoOperations.SearchPayments);
         return entries.Select(MercadoPagoMapper.ToDomain).ToList();
     }
 
     public async Task<MercadoPagoPayment> GetPaymentAsync(string paymentId, CancellationToken ct)
     {
-        var body = await SendAsync(HttpMethod.Get, MercadoPagoEndpoints.PaymentOf(paymentId), "get payment", null, null, ct);
-        return MercadoPagoMapper.ToDomain(Read<MercadoPagoPaymentWire>(body, "get payment"));
+        var body = await SendAsync(HttpMethod.Get, MercadoPagoEndpoints.PaymentOf(paymentId), MercadoPagoOperations.GetPayment, null, null, ct);
+        return MercadoPagoMapper.ToDomain(Read<MercadoPagoPaymentWire>(body, MercadoPagoOperations.GetPayment));
     }
 
     public async Task<IReadOnlyList<MercadoPagoRefund>> FindRefundsAsync(string paymentId, CancellationToken ct)
     {
-        var body = await SendAsync(HttpMethod.Get, MercadoPagoEndpoints.RefundsOf(paymentId), "list refunds", null, null, ct);
+        var body = await SendAsync(HttpMethod.Get, MercadoPagoEndpoints.RefundsOf(paymentId), MercadoPagoOperations.ListRefunds, null, null, ct);
         // Refunds arrive as a bare array with no total, so there is nothing to check completeness
         // against.
-        var entries = RequireEntries(Read<List<MercadoPagoRefundWire>>(body, "list refunds"), "list refunds");
+        var entries = RequireEntries(Read<List<MercadoPagoRefundWire>>(body, MercadoPagoOperations.ListRefunds), MercadoPagoOperations.ListRefunds);
         return entries.Select(MercadoPagoMapper.ToDomain).ToList();
     }
 
@@ -119,8 +119,8 @@ internal sealed class MercadoPagoApiClient : IMercadoPagoApi
         string paymentId, MercadoPagoCurrency currency, long amountMinor, string idempotencyKey, CancellationToken ct)
     {
         var payload = MercadoPagoRequests.Refund(currency, amountMinor);
-        var body = await SendAsync(HttpMethod.Post, MercadoPagoEndpoints.RefundsOf(paymentId), "create refund", payload, idempotencyKey, ct);
-        return MercadoPagoMapper.ToDomain(Read<MercadoPagoRefundWire>(body, "create refund"));
+        var body = await SendAsync(HttpMethod.Post, MercadoPagoEndpoints.RefundsOf(paymentId), MercadoPagoOperations.CreateRefund, payload, idempotencyKey, ct);
+        return MercadoPagoMapper.ToDomain(Read<MercadoPagoRefundWire>(body, MercadoPagoOperations.CreateRefund));
     }
 
     private static void EnsureComplete(long? total, int count, string operation)
