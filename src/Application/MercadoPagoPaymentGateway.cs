@@ -39,7 +39,7 @@ public sealed class MercadoPagoPaymentGateway :
         IConfiguration configuration,
         ILogger<MercadoPagoPaymentGateway> logger,
         IHttpClientFactory httpClientFactory)
-        : this(configuration, logger, httpClientFactory.CreateClient("mercadopago"), TimeProvider.System)
+        : this(configuration, logger, httpClientFactory.CreateClient(PluginId), TimeProvider.System)
     {
     }
 
