@@ -221,7 +221,7 @@ internal sealed class MercadoPagoApiClient : IMercadoPagoApi
             var bytes = await _pluginHttp.ReadBoundedAsync(response, MaxResponseBytes, RequestTimeout, ct);
             return Encoding.UTF8.GetString(bytes);
         }
-        catch (PluginHttpException loss) when (loss.Fault == PluginHttpFault.ResponseTooLarge)
+        catch (PluginHttpException fault) when (fault.Fault == PluginHttpFault.ResponseTooLarge)
         {
             return null;
         }

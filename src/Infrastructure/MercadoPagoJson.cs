@@ -11,11 +11,11 @@ internal static class MercadoPagoJson
     /// Ids may arrive as strings or numbers. A whole number such as 1234 becomes "1234", while 12.5
     /// or a value beyond the long range gives null.
     /// </summary>
-    public static string? ReadId(JsonElement? element) => element is { } constant
-        ? constant.ValueKind switch
+    public static string? ReadId(JsonElement? element) => element is { } value
+        ? value.ValueKind switch
         {
-            JsonValueKind.String => constant.GetString(),
-            JsonValueKind.Number => WholeNumber(constant),
+            JsonValueKind.String => value.GetString(),
+            JsonValueKind.Number => WholeNumber(value),
             _ => null,
         }
         : null;
@@ -24,7 +24,7 @@ internal static class MercadoPagoJson
     /// Only JSON numbers are read; a quoted "10.50" gives null.
     /// </summary>
     public static decimal? ReadDecimal(JsonElement? element)
-        => element is { ValueKind: JsonValueKind.Number } constant && constant.TryGetDecimal(out var amount)
+        => element is { ValueKind: JsonValueKind.Number } value && value.TryGetDecimal(out var amount)
             ? amount
             : null;
 
